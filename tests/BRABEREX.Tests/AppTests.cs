@@ -86,6 +86,19 @@ namespace BRABEREX.Tests {
 		}
 
 		[Fact]
+		public void KeyShorterThanMessageIsNotUsed() {
+			var page = Start();
+			// Twelve bits, so that the pads negotiated with T are ample; the key is read from 36 quanta
+			((TextBox)page.FindName("txtMessage")).Text = "101101011010";
+			for (int i = 0; i < 14; i++) Click(page, "btnNext");
+
+			((TextBox)page.FindName("txtMessage")).Text = new string('1', 37);
+			Click(page, "btnNext");
+			Assert.Equal("The negotiated key is shorter than the message! Reset to try again.", Text(page, "txtStatus"));
+			Assert.DoesNotContain("\n15: ", Text(page, "txtAMessage"));
+		}
+
+		[Fact]
 		public void ResetGoesBackToStepZeroWithNewKeys() {
 			var page = Start();
 			string keys = AssertStepZero(page);

@@ -427,6 +427,11 @@ namespace BRABEREX {
 
 				// If it works, encrypt the message with the negotiated key, and then decrypt it
 				case 15:
+					// Too few quanta may have been read in A's orientation for a key as long as the message
+					if (Mb.Length < txtMessage.Text.Length) {
+						txtStatus.Text = "The negotiated key is shorter than the message! Reset to try again.";
+						break;
+					}
 					z = "";
 					for (int j = 0; j < txtMessage.Text.Length; j++) {
 						z += (Encryption(txtMessage.Text[j], Mb[j]));
