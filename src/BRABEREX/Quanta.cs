@@ -11,8 +11,8 @@ namespace BRABEREX {
 	/// </summary>
 	class Quanta {
 
-		// Has the quanta been read in the orientation yet?
-		private bool isReadInOrientation;
+		// The orientation the quanta was read in
+		private bool readOrientation;
 
 		// The quanta's value sent from the initiator
 		private bool value;
@@ -59,10 +59,10 @@ namespace BRABEREX {
 			if (isRead) throw new QuantumException("This quanta has already been received!");
 			isRead = true;
 
-			isReadInOrientation = orientation;
+			readOrientation = orientation;
 
 			// If the orientations are equal, then read the true value; otherwise read the antievalue
-			return this.orientation == isReadInOrientation ? value : antiCorrelatedValue;
+			return this.orientation == readOrientation ? value : antiCorrelatedValue;
 		}
 
 		/// <summary>
@@ -71,7 +71,7 @@ namespace BRABEREX {
 		public bool ReRead(bool orientation) {
 			if (!isRead) throw new QuantumException("You can't reread a quanta that hasn't been read yet!");
 
-			return orientation == isReadInOrientation ? value : antiCorrelatedValue;
+			return orientation == readOrientation ? value : antiCorrelatedValue;
 		}
 
 		public bool GetSentOrientation() {
@@ -79,7 +79,7 @@ namespace BRABEREX {
 		}
 
 		public bool GetReadOrientation() {
-			return isReadInOrientation;
+			return readOrientation;
 		}
 
 		/// <summary>
@@ -87,7 +87,7 @@ namespace BRABEREX {
 		/// </summary>
 		public bool Negotiated() {
 			// The bit is valid if the orientations are the same (so quantum sender and receiver used the same basis)
-			return orientation == isReadInOrientation;
+			return orientation == readOrientation;
 		}
 	}
 }
