@@ -10,7 +10,7 @@ namespace BRABEREX {
 	/// <summary>
 	/// Quantum key negotiator demo!
 	/// </summary>
-	public sealed partial class MainPage : Windows.UI.Xaml.Controls.Page {
+	public sealed partial class MainPage : Page {
 
 		// Quantum-necessity randomness
 		private Random r = new Random();
