@@ -189,7 +189,7 @@ namespace BRABEREX {
 			txtStatus.Text = "On step " + onStep;
 
 			// Generic readers
-			string reader = "", writer = "", nopad = "", p = "", q = "", s = "", t = "", u = "", v = "", w = "", x = "", y = "", z = "", aa = "";
+			string reader = "", writer = "", nopad = "", basesForT = "", bases = "", basesForA = "", pa3ForB = "", pa3 = "", pa3ForA = "", pb2 = "", verifiedBases = "", key = "", encrypted = "", decrypted = "";
 
 			switch (onStep) {
 				// ID 0 wants to communicate with ID 1
@@ -308,121 +308,121 @@ namespace BRABEREX {
 					foreach (var k in AB) Mb += PrintOrientation(k.GetReadOrientation());
 
 					// Print it out...
-					p = "";
+					basesForT = "";
 					for (int j = 0; j < Mb.Length; j++) {
 						char c = Mb[j];
 						c = PrintOrientation(Encryption(c, Kb[j]));
 						c = PrintOrientation(Padding(c, PbV[j]));
-						p += c;
+						basesForT += c;
 					}
-					AddMessage(txtBMessage, "Sending encrypted, padded, read orientation from A to T: PAD(ENCRYPT(" + Mb + ")) = " + p);
-					Mb = p;
+					AddMessage(txtBMessage, "Sending encrypted, padded, read orientation from A to T: PAD(ENCRYPT(" + Mb + ")) = " + basesForT);
+					Mb = basesForT;
 
 					// Confirmation of the message read as a string character array
-					AddMessage(txtTMessage, "Received alleged orientations from B: " + p);
+					AddMessage(txtTMessage, "Received alleged orientations from B: " + basesForT);
 					break;
 
 				// Trent orientation message confirmation
 				case 11:
-					q = "";
+					bases = "";
 					for (int j = 0; j < Mb.Length; j++) {
 						char c = Mb[j];
 						c = Unpadding(c, PbV[j]);
 						c = Decryption(c, Kb[j]);
-						q += PrintOrientation(c.Equals('1'));
+						bases += PrintOrientation(c.Equals('1'));
 					}
-					AddMessage(txtTMessage, "(verified) Measurement bases from B: " + q);
+					AddMessage(txtTMessage, "(verified) Measurement bases from B: " + bases);
 
 					// Pass the confirmation back to B.
-					s = "";
-					for (int j = 0; j < q.Length; j++) {
-						char c = q[j];
-						c = PrintOrientation(Padding(c, PbV[j + q.Length]));
+					basesForA = "";
+					for (int j = 0; j < bases.Length; j++) {
+						char c = bases[j];
+						c = PrintOrientation(Padding(c, PbV[j + bases.Length]));
 						c = PrintOrientation(Encryption(c, Kb[j]));
 						c = PrintOrientation(Padding(c, PaV[j + 2]));
-						s += c;
+						basesForA += c;
 					}
-					AddMessage(txtTMessage, "Sending B's orientations to A: PAD(ENCRYPT(PAD(" + q + "))) = " + s);
-					q = "";
+					AddMessage(txtTMessage, "Sending B's orientations to A: PAD(ENCRYPT(PAD(" + bases + "))) = " + basesForA);
+					bases = "";
 
 					// Pass the decryption and unpadding back to print out
-					for (int j = 0; j < s.Length; j++) {
-						char c = s[j];
+					for (int j = 0; j < basesForA.Length; j++) {
+						char c = basesForA[j];
 						c = PrintOrientation(Unpadding(c, PaV[j + 2]));
 						c = PrintOrientation(Decryption(c, Kb[j]));
-						q += c;
+						bases += c;
 					}
-					AddMessage(txtAMessage, "Received confirmed B's measurement bases: PAD(?) = " + q);
+					AddMessage(txtAMessage, "Received confirmed B's measurement bases: PAD(?) = " + bases);
 
-					MbPermanent = Mb = q;
+					MbPermanent = Mb = bases;
 					break;
 
 				// Send to B, PaV3
 				case 12:
-					t = "";
+					pa3ForB = "";
 					for (int j = 0; j < Mb.Length; j++) {
 						char c = PaV[PaV.Length - Mb.Length + j - 1];
 						c = Encryption(c, Kb[j]);
 						c = Padding(c, PbV[PbV.Length - Mb.Length + j - 1]);
-						t = t + c;
+						pa3ForB = pa3ForB + c;
 					}
-					AddMessage(txtTMessage, "Sending PaV3 to B: PAD(ENCRYPT(" + PaV.Substring(PaV.Length - Mb.Length - 1, t.Length) + ")) = " + t);
+					AddMessage(txtTMessage, "Sending PaV3 to B: PAD(ENCRYPT(" + PaV.Substring(PaV.Length - Mb.Length - 1, pa3ForB.Length) + ")) = " + pa3ForB);
 
 					// Pass the confirmation back to B.
-					u = "";
-					for (int j = 0; j < t.Length; j++) {
-						char c = t[j];
-						c = Unpadding(c, PbV[PbV.Length - t.Length + j - 1]);
+					pa3 = "";
+					for (int j = 0; j < pa3ForB.Length; j++) {
+						char c = pa3ForB[j];
+						c = Unpadding(c, PbV[PbV.Length - pa3ForB.Length + j - 1]);
 						c = Decryption(c, Kb[j]);
-						u += c;
+						pa3 += c;
 					}
-					AddMessage(txtBMessage, "Received verified Pa3: DECRYPT(UNPAD(" + t + ")) = " + u);
+					AddMessage(txtBMessage, "Received verified Pa3: DECRYPT(UNPAD(" + pa3ForB + ")) = " + pa3);
 
-					Mb = u;
+					Mb = pa3;
 					break;
 				// Send to A, Mb
 				case 13:
-					v = "";
+					pa3ForA = "";
 
 					// Send A the 0s and 1s of the bases padded with Pb2
 					for (int j = 0; j < Mb.Length; j++) {
-						v += Padding(Mb[j], PbV[Mb.Length + j]);
+						pa3ForA += Padding(Mb[j], PbV[Mb.Length + j]);
 					}
-					AddMessage(txtBMessage, "Sending A Pa3 padded with Pb2: PAD(" + Mb + ") = " + v);
+					AddMessage(txtBMessage, "Sending A Pa3 padded with Pb2: PAD(" + Mb + ") = " + pa3ForA);
 
-					Mb = v;
+					Mb = pa3ForA;
 					break;
 
 				// Confirm and verify via Trent
 				case 14:
-					w = "";
+					pb2 = "";
 
 					for (int j = 0; j < Mb.Length; j++) {
-						w += Unpadding(Mb[j], PaV[PaV.Length - Mb.Length + j - 1]);
+						pb2 += Unpadding(Mb[j], PaV[PaV.Length - Mb.Length + j - 1]);
 					}
-					AddMessage(txtAMessage, "Received Pa3 padded with Pb2: UNPAD(" + Mb + ") => Pb2 = " + w);
+					AddMessage(txtAMessage, "Received Pa3 padded with Pb2: UNPAD(" + Mb + ") => Pb2 = " + pb2);
 
-					x = "";
-					for (int j = 0; j < w.Length; j++) {
-						x += PrintOrientation(Unpadding(MbPermanent[j], w[j]));
+					verifiedBases = "";
+					for (int j = 0; j < pb2.Length; j++) {
+						verifiedBases += PrintOrientation(Unpadding(MbPermanent[j], pb2[j]));
 					}
-					AddMessage(txtAMessage, "(verified) Unpadding measurement bases from Step 11 (" + MbPermanent + ") with Pb3: " + x);
+					AddMessage(txtAMessage, "(verified) Unpadding measurement bases from Step 11 (" + MbPermanent + ") with Pb3: " + verifiedBases);
 
 					// Check qbits that were read were read right
-					y = "";
+					key = "";
 					for (int j = 0; j < AB.Count(); j++) {
-						if (!PrintOrientation(AB[j].GetReadOrientation()).StartsWith(x[j].ToString())) {
+						if (!PrintOrientation(AB[j].GetReadOrientation()).StartsWith(verifiedBases[j].ToString())) {
 							throw new QuantumException("ERROR: The quantum bases received from B is not correct: an eavesdropper is detected!");
 						}
-						if (AB[j].Negotiated()) y += PrintValue(AB[j].ReRead(AB[j].GetReadOrientation()));
+						if (AB[j].Negotiated()) key += PrintValue(AB[j].ReRead(AB[j].GetReadOrientation()));
 					}
 
 					// Set to the field, to be used in the next process
-					Mb = y;
+					Mb = key;
 
 					// Verify and authenticate
-					AddMessage(txtAMessage, "(verified) Negotiated key, verified and authenticated through Trent, using BB84 with B: " + y);
-					AddMessage(txtBMessage, "(verified) Negotiated key, verified and authenticated through Trent, using BB84 with A: " + y);
+					AddMessage(txtAMessage, "(verified) Negotiated key, verified and authenticated through Trent, using BB84 with B: " + key);
+					AddMessage(txtBMessage, "(verified) Negotiated key, verified and authenticated through Trent, using BB84 with A: " + key);
 					break;
 
 				// If it works, encrypt the message with the negotiated key, and then decrypt it
@@ -432,17 +432,17 @@ namespace BRABEREX {
 						txtStatus.Text = "The negotiated key is shorter than the message! Reset to try again.";
 						break;
 					}
-					z = "";
+					encrypted = "";
 					for (int j = 0; j < txtMessage.Text.Length; j++) {
-						z += (Encryption(txtMessage.Text[j], Mb[j]));
+						encrypted += Encryption(txtMessage.Text[j], Mb[j]);
 					}
-					AddMessage(txtAMessage, "(verified) Sending encrypted message ENCRYPT(" + txtMessage.Text + ") = " + z);
+					AddMessage(txtAMessage, "(verified) Sending encrypted message ENCRYPT(" + txtMessage.Text + ") = " + encrypted);
 
-					aa = "";
-					for (int j = 0; j < z.Length; j++) {
-						aa += Decryption(z[j], Mb[j]);
+					decrypted = "";
+					for (int j = 0; j < encrypted.Length; j++) {
+						decrypted += Decryption(encrypted[j], Mb[j]);
 					}
-					AddMessage(txtBMessage, "(verified) Received encrypted message DECRYPT(" + z + ") = " + aa);
+					AddMessage(txtBMessage, "(verified) Received encrypted message DECRYPT(" + encrypted + ") = " + decrypted);
 					break;
 
 				default:
